@@ -10,7 +10,18 @@ namespace App
     /// </summary>
     public class frmProgress : Form
     {
-        public static frmProgress Instance = new frmProgress();
+        private static frmProgress instance;
+
+        // Created on first use, so the command line needs no display until a dialog shows.
+        public static frmProgress Instance
+        {
+            get
+            {
+                if (instance == null)
+                    instance = new frmProgress();
+                return instance;
+            }
+        }
 
         public ProgressBar pbProgress = new ProgressBar();
 
