@@ -120,10 +120,12 @@ namespace App.Tests
             Assert.Equal("", PdfCompressor.CompressDataTableToFolder(table, Localizer.Translate("SAME"), false, 50, false, false));
             Assert.Equal("", PdfCompressor.CompressDataTableToFolder(table, Localizer.Translate("SAME_SUBFOLDER") + "/small", false, 50, false, false));
             Assert.Equal("", PdfCompressor.CompressDataTableToFolder(table, Path.Combine(folder, "out"), false, 50, false, false));
+            Assert.Equal("", PdfCompressor.CompressDataTableToFolder(table, Localizer.Translate("SAME_SUBFOLDER") + "/kept", false, 50, true, true));
 
             Assert.Equal(2, TestPdf.PageCount(Path.Combine(folder, "a.tmp")));
             Assert.Equal(2, TestPdf.PageCount(Path.Combine(folder, "small", "a.pdf")));
             Assert.Equal(2, TestPdf.PageCount(Path.Combine(folder, "out", "a.pdf")));
+            Assert.Equal(2, TestPdf.PageCount(Path.Combine(folder, "kept", "a.pdf")));
         }
 
         [Fact]
@@ -142,12 +144,16 @@ namespace App.Tests
             Assert.Equal("", PdfCompressor.CompressDataTableFiles(table));
             AppModule.CmdOutputFolder = Path.Combine(folder, "out");
             Assert.Equal("", PdfCompressor.CompressDataTableFiles(table));
+            AppModule.CmdOutputFolder = Path.Combine(folder, "out2");
+            AppModule.OverwriteOriginal = AppModule.KeepBackup = true;
+            Assert.Equal("", PdfCompressor.CompressDataTableFiles(table));
 
             Assert.True(File.Exists(Path.Combine(folder, "a.new")));
             Assert.True(File.Exists(Path.Combine(folder, "a.tmp")));
             Assert.True(File.Exists(Path.Combine(folder, "a_small.pdf")));
             Assert.True(File.Exists(Path.Combine(folder, "out", "a.pdf")));
-            Assert.Equal(5, Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Length);
+            Assert.True(File.Exists(Path.Combine(folder, "out2", "a.pdf")));
+            Assert.Equal(6, Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Length);
         }
 
         [Fact]

@@ -75,7 +75,7 @@ namespace App.Localization
                     else
                     {
                         // overwriteOriginal changes the path only in the chosen-folder case,
-                        // though it is passed on in every case.
+                        // and is passed on only where the target is the source.
                         if(overwriteOriginal == true)
                             targetFile = sourceFile;
                         else
@@ -91,7 +91,7 @@ namespace App.Localization
                         password, 
                         compressImages, 
                         imageQuality, 
-                        overwriteOriginal, 
+                        overwriteOriginal && targetFile == sourceFile, 
                         keepBackup);
                 }
                 catch (Exception ex)
@@ -161,7 +161,7 @@ namespace App.Localization
 
                 try
                 {
-                    output += PdfCompressor.CompressPdfFile(sourceFile, targetFile, password, AppModule.CompressImages, AppModule.ImageQuality, AppModule.OverwriteOriginal, AppModule.KeepBackup);
+                    output += PdfCompressor.CompressPdfFile(sourceFile, targetFile, password, AppModule.CompressImages, AppModule.ImageQuality, AppModule.OverwriteOriginal && targetFile == sourceFile, AppModule.KeepBackup);
                 }
                 catch (Exception ex)
                 {
@@ -184,6 +184,7 @@ namespace App.Localization
             {
                 iTextSharp.text.pdf.PdfReader reader = null;
                 string tempFile = "";
+                string originalTarget = "";
 
                 if (!Directory.Exists(Path.GetDirectoryName(targetFile)))
                 {
@@ -260,8 +261,6 @@ namespace App.Localization
                         }
                     }
 
-
-                    string originalTarget = "";
 
                     if (overwriteOriginal == true)
                     {
@@ -361,7 +360,7 @@ namespace App.Localization
 
                         // The target was opened with FileMode.Create, so a cancel here leaves a
                         // partial file at targetFile. In overwrite mode that is the temporary
-                        // path, not the original.
+                        // path, which the finally block deletes.
                         for (int i = 1; i <= total; i++)
                         {
                             if (IsCancelled == true)
@@ -422,6 +421,14 @@ namespace App.Localization
                     if (File.Exists(tempFile))
                     {
                         try { File.Delete(tempFile); }
+                        catch { }
+                    }
+
+                    // In overwrite mode, the temporary output of a run that stopped before the
+                    // swap is deleted while the original is still in place.
+                    if (originalTarget != string.Empty && targetFile != originalTarget && File.Exists(originalTarget))
+                    {
+                        try { File.Delete(targetFile); }
                         catch { }
                     }
                 }
@@ -515,6 +522,7 @@ namespace App.Localization
                     catch
                     {
                     }
+                    img.Dispose();
                 }
                 catch
                 {
@@ -611,6 +619,7 @@ namespace App.Localization
                     catch
                     {
                     }
+                    img.Dispose();
                 }
                 catch
                 {
