@@ -12,8 +12,6 @@ namespace iTextSharp.text.pdf.parser
 {
     public class PdfImageObject
     {
-        public enum ImageBytesType { PNG, JPG, JP2, CCITT, JBIG2 }
-
         private readonly PRStream stream;
 
         public PdfImageObject(PRStream stream)
@@ -24,20 +22,6 @@ namespace iTextSharp.text.pdf.parser
         public PdfObject Get(PdfName key)
         {
             return stream.Get(key);
-        }
-
-        public ImageBytesType GetImageBytesType()
-        {
-            L.PdfObject filter = stream.Stream.Get(L.PdfName.Filter);
-            if (L.PdfName.Dctdecode.Equals(filter))
-                return ImageBytesType.JPG;
-            if (L.PdfName.Jpxdecode.Equals(filter))
-                return ImageBytesType.JP2;
-            if (L.PdfName.Ccittfaxdecode.Equals(filter))
-                return ImageBytesType.CCITT;
-            if (L.PdfName.Jbig2Decode.Equals(filter))
-                return ImageBytesType.JBIG2;
-            return ImageBytesType.PNG;
         }
 
         /// <summary>

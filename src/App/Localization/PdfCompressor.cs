@@ -190,7 +190,7 @@ namespace App.Localization
                 {
                     try
                     {
-                        DirectoryInfo pdfDir = Directory.CreateDirectory(Path.GetDirectoryName(targetFile));
+                        Directory.CreateDirectory(Path.GetDirectoryName(targetFile));
                     }
                     catch (Exception ex)
                     {
@@ -350,7 +350,7 @@ namespace App.Localization
                         try
                         {
                             // If removal fails, the copy proceeds with every object kept.
-                            int xrefSize = reader.RemoveUnusedObjects();
+                            reader.RemoveUnusedObjects();
                         }
                         catch { }
 
@@ -482,7 +482,6 @@ namespace App.Localization
                     if (img == null)
                         continue;
 
-                    iTextSharp.text.pdf.parser.PdfImageObject.ImageBytesType type = image.GetImageBytesType();
                     int width = img.Width;
                     int height = img.Height;
                     
@@ -529,7 +528,7 @@ namespace App.Localization
                 }
                 finally
                 {
-                    int xrf = reader.RemoveUnusedObjects();
+                    reader.RemoveUnusedObjects();
                 }
             }
         }
@@ -569,7 +568,6 @@ namespace App.Localization
                     if (img == null)
                         continue;
 
-                    iTextSharp.text.pdf.parser.PdfImageObject.ImageBytesType type = image.GetImageBytesType();
                     int width = img.Width;
                     int height = img.Height;
                     
