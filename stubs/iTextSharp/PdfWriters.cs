@@ -30,6 +30,8 @@ namespace iTextSharp.text.pdf
 {
     public class PdfWriter
     {
+        public const char VERSION_1_5 = L.PdfWriter.VERSION_1_5;
+
         internal readonly L.PdfWriter Inner;
 
         internal PdfWriter(L.PdfWriter inner)

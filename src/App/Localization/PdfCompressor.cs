@@ -285,11 +285,11 @@ namespace App.Localization
                     // identical resources between pages.
                     using (MemoryStream msCompressed = new MemoryStream())
                     {
-                        // '5' makes the output PDF 1.5, the version SetFullCompression needs for
+                        // VERSION_1_5 makes the output PDF 1.5, the version SetFullCompression needs for
                         // compressed object streams.
-                        iTextSharp.text.pdf.PdfStamper stamper = new iTextSharp.text.pdf.PdfStamper(reader, msCompressed, '5');
+                        iTextSharp.text.pdf.PdfStamper stamper = new iTextSharp.text.pdf.PdfStamper(reader, msCompressed, iTextSharp.text.pdf.PdfWriter.VERSION_1_5);
                         
-                        stamper.Writer.CompressionLevel = 9;
+                        stamper.Writer.CompressionLevel = iTextSharp.text.pdf.PdfStream.BEST_COMPRESSION;
                         // Flattening turns form fields into fixed page content, so the output has
                         // no editable fields.
                         stamper.FormFlattening = true;
@@ -309,7 +309,7 @@ namespace App.Localization
                             }
 
                             // Writing back the same content marks it changed, so the stamper
-                            // re-encodes it at CompressionLevel 9.
+                            // re-encodes it at BEST_COMPRESSION.
                             reader.SetPageContent(i, reader.GetPageContent(i));
                         }
 
@@ -343,7 +343,7 @@ namespace App.Localization
                         iTextSharp.text.Document doc = new iTextSharp.text.Document();
 
                         iTextSharp.text.pdf.PdfSmartCopy cpy = new iTextSharp.text.pdf.PdfSmartCopy(doc, fs);
-                        cpy.CompressionLevel = 9;
+                        cpy.CompressionLevel = iTextSharp.text.pdf.PdfStream.BEST_COMPRESSION;
                         cpy.SetFullCompression();
                         
                         // free unused objects before adding the pages
@@ -641,9 +641,9 @@ namespace App.Localization
             iTextSharp.text.pdf.PdfReader reader = new iTextSharp.text.pdf.PdfReader(pdfBytes);
             using (MemoryStream ms = new MemoryStream())
             {            
-                using (iTextSharp.text.pdf.PdfStamper stamper = new iTextSharp.text.pdf.PdfStamper(reader, ms, '5'))
+                using (iTextSharp.text.pdf.PdfStamper stamper = new iTextSharp.text.pdf.PdfStamper(reader, ms, iTextSharp.text.pdf.PdfWriter.VERSION_1_5))
                 {
-                    stamper.Writer.CompressionLevel = 9;
+                    stamper.Writer.CompressionLevel = iTextSharp.text.pdf.PdfStream.BEST_COMPRESSION;
                     int total = reader.NumberOfPages + 1;
                     for(int i = 1; i < total; i++)
                     {
