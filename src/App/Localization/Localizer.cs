@@ -34,8 +34,7 @@ namespace App.Localization
             // UiStrings.ResourceManager but is built with the same StringTable index.
             if (rm == null)
             {
-                Localizer localizer = new Localizer();
-                rm = new System.Resources.ResourceManager(StringTable.cc0a6723eeb301596d90563a72b47e2f8(17151), localizer.GetType().Assembly);
+                rm = new System.Resources.ResourceManager(StringTable.cc0a6723eeb301596d90563a72b47e2f8(17151), typeof(Localizer).Assembly);
             }
 
             // Wird keine Zeichenkette gefunden, so wird der Schlüssel einfach zurück gegeben
